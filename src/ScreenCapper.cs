@@ -1,0 +1,7 @@
+/*
+ * Constructed by Core's image worker before its capture loop; Core uses no member of it.
+ */
+namespace MeetingRoomClientModel {
+	internal class ScreenCapper {
+	}
+}
