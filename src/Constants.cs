@@ -1,10 +1,10 @@
 /*
  * Holds the shared settings: server endpoints, capture and idle timing, the chunk grid size and
- * two fixed byte markers.
+ * two fixed byte markers. The environment variable MEETINGROOM_SERVER, when set, replaces SERVER.
  */
 namespace MeetingRoomClientModel {
 	public static class Constants {
-		public const string SERVER = "https://my.ypcmeeting.com";
+		public static string SERVER { get { return System.Environment.GetEnvironmentVariable("MEETINGROOM_SERVER") ?? "https://my.ypcmeeting.com"; } }
 		public const string WSS = "wss://my.ypcmeeting.com/ws";
 
 		public const int SNAPSHOT_TIMEOUT = 100; // ms
