@@ -359,13 +359,14 @@ namespace MeetingRoomClientModel {
 		}
 
 		/// <summary>
-		/// Copies the whole screen holding the control window into a 16-bit RGB555 bitmap. Any
-		/// failure returns null, which the capture loop skips.
+		/// Copies the whole screen holding the control window into a 32-bit RGB bitmap (libgdiplus
+		/// gives no Graphics for 16-bit RGB555). Any failure returns null, which the capture loop
+		/// skips.
 		/// </summary>
 		private static Bitmap GetPic() {
 			try {
 				var currentScreen = Screen.FromHandle(VMs.ControlWindowVM.WindowHandle);
-				var toSend = new Bitmap(currentScreen.Bounds.Width, currentScreen.Bounds.Height, PixelFormat.Format16bppRgb555);
+				var toSend = new Bitmap(currentScreen.Bounds.Width, currentScreen.Bounds.Height, PixelFormat.Format32bppRgb);
 
 				using (var g = Graphics.FromImage(toSend)) {
 					g.CopyFromScreen(currentScreen.Bounds.X, 0, 0, 0, toSend.Size);
