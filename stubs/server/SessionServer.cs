@@ -20,7 +20,7 @@ using MeetingRoomClientModel.Models.DataPackets;
 
 namespace MeetingRoomServer {
 	public class SessionServer : IDisposable {
-		private class Stream {
+		private class Session {
 			public int Id;
 			public string Code;
 			public string Key;
@@ -29,7 +29,7 @@ namespace MeetingRoomServer {
 
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Version minVersion;
-		private readonly Dictionary<int, Stream> streams = new Dictionary<int, Stream>();
+		private readonly Dictionary<int, Session> streams = new Dictionary<int, Session>();
 		private readonly RandomNumberGenerator random = RandomNumberGenerator.Create();
 		private int lastId;
 
@@ -92,14 +92,14 @@ namespace MeetingRoomServer {
 					return new[] { (byte)(new Version(Encoding.UTF8.GetString(body)) >= minVersion ? 1 : 0) };
 				case "/Core/RegisterStreamer/":
 					lock (streams) {
-						var stream = new Stream { Id = ++lastId };
+						var stream = new Session { Id = ++lastId };
 						streams.Add(stream.Id, stream);
 						Console.WriteLine("Registered {0} as stream {1}", Encoding.UTF8.GetString(body), stream.Id);
 						return BitConverter.GetBytes(stream.Id);
 					}
 				case "/Core/RetrieveCode/":
 					lock (streams) {
-						Stream stream;
+						Session stream;
 						if (!streams.TryGetValue(BitConverter.ToInt32(body, 0), out stream))
 							return new AuthDataPacket("ERR_XSTRM", new string('0', 64)).ToByteArray();
 						stream.Code = RandomText("0123456789", 9);
@@ -108,7 +108,7 @@ namespace MeetingRoomServer {
 					}
 				case "/Core/HeartBeat/":
 					lock (streams) {
-						Stream stream;
+						Session stream;
 						streams.TryGetValue(BitConverter.ToInt32(body, 0), out stream);
 						return new HeartBeatPacket(stream == null ? 0 : stream.Viewers.Count).ToByteArray();
 					}
@@ -136,15 +136,15 @@ namespace MeetingRoomServer {
 			}
 		}
 
-		private Stream Find(int pid, string code, string key) {
-			Stream stream;
+		private Session Find(int pid, string code, string key) {
+			Session stream;
 			if (streams.TryGetValue(pid, out stream) && stream.Code != null && stream.Code == code && stream.Key == key)
 				return stream;
 			return null;
 		}
 
 		private byte[] Forward(int pid, string code, string key, byte[] customerData) {
-			Stream stream;
+			Session stream;
 			List<HttpListenerResponse> viewers;
 			lock (streams) {
 				stream = Find(pid, code, key);
