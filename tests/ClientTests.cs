@@ -68,6 +68,11 @@ namespace MeetingRoomClient.Tests {
 			return shown.Groups[1].Value + shown.Groups[2].Value + shown.Groups[3].Value;
 		}
 
+		private void StopProgram() {
+			Ui(() => Program.ControlWindow.StopButton.PerformClick());
+			Assert.True(ProgramEnds());
+		}
+
 		private bool ProgramEnds() {
 			return programEnded.Wait(15000);
 		}
@@ -82,8 +87,7 @@ namespace MeetingRoomClient.Tests {
 			LoadProgram();
 			Assert.True(Program.Splash.IsDisposed);
 			Assert.Equal("Viewers: 0", Ui(() => Program.ControlWindow.Viewers.Text));
-			Ui(() => Program.ControlWindow.StopButton.PerformClick());
-			Assert.True(ProgramEnds());
+			StopProgram();
 		}
 
 		[Fact]
@@ -111,17 +115,15 @@ namespace MeetingRoomClient.Tests {
 			// Moving the window changes the screen, so that an image packet follows.
 			Ui(() => Program.ControlWindow.Left += 100);
 			Assert.True(reading.Wait(15000));
-			Ui(() => Program.ControlWindow.StopButton.PerformClick());
-			Assert.True(ProgramEnds());
+			StopProgram();
 		}
 
 		[Fact]
 		public void ViewerCountFollowsAnOpenWatch() {
 			LoadProgram();
-			var watch = server.Watch(StartSharing());
+			server.Watch(StartSharing());
 			Wait.For(() => Ui(() => Program.ControlWindow.Viewers.Text) == "Viewers: 1");
-			Ui(() => Program.ControlWindow.StopButton.PerformClick());
-			Assert.True(ProgramEnds());
+			StopProgram();
 		}
 
 		private void Tick(string handler) {
@@ -138,8 +140,7 @@ namespace MeetingRoomClient.Tests {
 			Wait.For(() => Ui(() => Program.NoStream.Message.Text).Contains("stops in 59 seconds."));
 			Ui(() => Program.NoStream.ContinueButton.PerformClick());
 			Wait.For(() => !Ui(() => Program.NoStream.Visible));
-			Ui(() => Program.ControlWindow.StopButton.PerformClick());
-			Assert.True(ProgramEnds());
+			StopProgram();
 		}
 
 		[Fact]
