@@ -3,6 +3,7 @@
  * pointed at it and a viewer's watch of a code; and waiting for a condition.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -16,6 +17,10 @@ namespace MeetingRoomClient.Tests {
 	internal sealed class StandIn : IDisposable {
 		private readonly SessionServer server;
 		private readonly HttpClient viewers = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+		/// <summary>
+		/// Held so that no watch is collected, and its connection closed, while the test runs.
+		/// </summary>
+		private readonly List<Task<Stream>> watches = new List<Task<Stream>>();
 		public readonly string Url;
 
 		public StandIn(string minVersion = "1.0.0.0") {
@@ -39,8 +44,10 @@ namespace MeetingRoomClient.Tests {
 		/// counts the viewer at once; the stream comes with the first packet.
 		/// </summary>
 		public Task<Stream> Watch(string code) {
-			return viewers.GetAsync(Url + "/Watch/" + code + "/", HttpCompletionOption.ResponseHeadersRead)
+			var watch = viewers.GetAsync(Url + "/Watch/" + code + "/", HttpCompletionOption.ResponseHeadersRead)
 				.ContinueWith(response => response.Result.Content.ReadAsStreamAsync().Result);
+			watches.Add(watch);
+			return watch;
 		}
 
 		/// <summary>
