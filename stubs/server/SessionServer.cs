@@ -138,7 +138,7 @@ namespace MeetingRoomServer {
 
 		private Session Find(int pid, string code, string key) {
 			Session stream;
-			if (streams.TryGetValue(pid, out stream) && stream.Code != null && stream.Code == code && stream.Key == key)
+			if (streams.TryGetValue(pid, out stream) && stream.Code == code && stream.Key == key)
 				return stream;
 			return null;
 		}
@@ -176,7 +176,6 @@ namespace MeetingRoomServer {
 				}
 				response.SendChunked = true;
 				response.ContentType = "application/octet-stream";
-				response.OutputStream.Flush();
 				stream.Viewers.Add(response);
 			}
 		}
