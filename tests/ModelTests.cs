@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using MeetingRoomClientModel.Models;
 using Xunit;
@@ -23,6 +24,14 @@ namespace MeetingRoomClient.Tests {
 			Assert.NotEmpty(changed.imgData);
 
 			Assert.Equal(100, splitter.GenerateChunkBuffer(frame, true).Length);
+		}
+
+		[Fact]
+		public void DisposingOneTileLeavesTheOthersHashing() {
+			var tiles = new[] { new ImageChunk(), new ImageChunk() };
+			foreach (var tile in tiles) tile.TryUpdateImage(new Bitmap(4, 4, PixelFormat.Format32bppRgb));
+			tiles[0].Dispose();
+			Assert.Equal(MD5.Create().ComputeHash(tiles[1].ChunkBytes), tiles[1].ChunkHash);
 		}
 
 		[Fact]

@@ -3,7 +3,7 @@
  * those bytes, both built lazily. Replacing the image through Chunk marks the tile dirty and drops
  * both caches. The next read of ChunkBytes then re-encodes and the next read of ChunkHash rehashes
  * the new bytes. TryUpdateImage is the entry point: it swaps in the incoming image only when its
- * pixels differ or a refresh is forced. The MD5 hasher is static, so every tile shares it.
+ * pixels differ or a refresh is forced. Each tile has its own MD5 hasher, which Dispose releases.
  */
 using System;
 using System.Linq;
@@ -15,7 +15,7 @@ namespace MeetingRoomClientModel.Models
 {
     public class ImageChunk : IDisposable
     {
-        static ImageChunk()
+        public ImageChunk()
         {
             _Hasher = MD5.Create();
         }
@@ -23,7 +23,7 @@ namespace MeetingRoomClientModel.Models
         private Image _Chunk;
         private byte[] _ChunkBytes;
         private byte[] _ChunkHash;
-        private static System.Security.Cryptography.HashAlgorithm _Hasher;
+        private System.Security.Cryptography.HashAlgorithm _Hasher;
 
         public bool NeedsRefresh { get; private set; }
 
@@ -135,8 +135,8 @@ namespace MeetingRoomClientModel.Models
             Boolean result = true;
             Byte[] b1bytes = new Byte[bytes];
             Byte[] b2bytes = new Byte[bytes];
-            System.Drawing.Imaging.BitmapData bmd_new = bp1.LockBits(new Rectangle(0, 0, bp1.Width - 1, bp1.Height - 1), System.Drawing.Imaging.ImageLockMode.ReadOnly, bp1.PixelFormat);
-            System.Drawing.Imaging.BitmapData bmd_chunk = bp2.LockBits(new Rectangle(0, 0, bp2.Width - 1, bp2.Height - 1), System.Drawing.Imaging.ImageLockMode.ReadOnly, bp2.PixelFormat);
+            System.Drawing.Imaging.BitmapData bmd_new = bp1.LockBits(new Rectangle(0, 0, bp1.Width, bp1.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bp1.PixelFormat);
+            System.Drawing.Imaging.BitmapData bmd_chunk = bp2.LockBits(new Rectangle(0, 0, bp2.Width, bp2.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bp2.PixelFormat);
             System.Runtime.InteropServices.Marshal.Copy(bmd_new.Scan0, b1bytes, 0, bytes);
             System.Runtime.InteropServices.Marshal.Copy(bmd_chunk.Scan0, b2bytes, 0, bytes);
             for (int n = 0; n < bytes; ++n)
