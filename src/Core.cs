@@ -216,6 +216,7 @@ namespace MeetingRoomClientModel {
 						// are flagged. The flag goes to both the splitter and the packet.
 						var isSnapshot = ++repNum % 50 == 2;
 						var chunks = splitter.GenerateChunkBuffer(bmp, isSnapshot);
+						bmp.Dispose();
 						// An empty chunk buffer sends nothing. chunkNum advances only when a
 						// packet is built, so sent packets are numbered without gaps.
 						if (chunks.Length > 0) {
@@ -253,11 +254,11 @@ namespace MeetingRoomClientModel {
 				Point cursorPosition = Cursor.Position;
 				var currentScreen = Screen.FromHandle(VMs.ControlWindowVM.WindowHandle);
 				if (currentScreen.Bounds.Contains(cursorPosition)) {
-					// X is taken relative to the screen's left edge, the same origin GetPic copies
-					// from. Y is used as is, because GetPic also copies from a source Y of zero.
+					// X and Y are taken relative to the screen's top left corner, the same origin
+					// GetPic copies from.
 					var cup = new CursorUpdatePacket(
 						cursorPosition.X - currentScreen.Bounds.Left,
-						cursorPosition.Y,
+						cursorPosition.Y - currentScreen.Bounds.Top,
 						StreamIdentifier.Value,
 						++updateNum,
 						AccessKey,
@@ -369,7 +370,7 @@ namespace MeetingRoomClientModel {
 				var toSend = new Bitmap(currentScreen.Bounds.Width, currentScreen.Bounds.Height, PixelFormat.Format32bppRgb);
 
 				using (var g = Graphics.FromImage(toSend)) {
-					g.CopyFromScreen(currentScreen.Bounds.X, 0, 0, 0, toSend.Size);
+					g.CopyFromScreen(currentScreen.Bounds.X, currentScreen.Bounds.Y, 0, 0, toSend.Size);
 					return toSend;
 				}
 			} catch (Exception e) {

@@ -65,6 +65,9 @@ namespace MeetingRoomClientModel.Models
                         chunks[j][i].ChunkBytes.CopyTo(temp, 0);
                         changes.Add(new SerializableImageChunk(j, i,pxx, pxy, temp));
                     }
+                    // A tile that keeps its image does not take the copy, so it is released here.
+                    else
+                        k.Dispose();
                 }
             }
             return changes.ToArray();
