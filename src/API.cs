@@ -1,7 +1,7 @@
 /*
  * Each server endpoint is wrapped as an awaitable call. The call turns a value or packet into
  * bytes, posts it through Request.SendAsync and decodes the byte reply. SendAsync returns null
- * instead of throwing when a request fails, and only HeartBeat checks for that null.
+ * instead of throwing when a request fails; HeartBeat and CheckVersion check for that null.
  */
 using System;
 using System.Net.Http;
@@ -16,7 +16,7 @@ namespace MeetingRoomClientModel {
 
 		/// <summary>
 		/// Sends the entry assembly's version as UTF-8 text and reads the first reply byte, where
-		/// nonzero means true. Core treats false as out of date.
+		/// nonzero means true. No reply counts as false, which Core treats as out of date.
 		/// </summary>
 		internal static async Task<bool> CheckVersion() {
 			string currentVersion = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
@@ -25,7 +25,7 @@ namespace MeetingRoomClientModel {
 
 			byte[] response = await new Request("/CheckVersion/", outPayload).SendAsync().ConfigureAwait(false);
 
-			return Convert.ToBoolean(response[0]);
+			return response != null && Convert.ToBoolean(response[0]);
 		}
 
 		/// <summary>

@@ -9,6 +9,8 @@ namespace MeetingRoomClient.Tests {
 		public async Task CheckVersionComparesWithTheServersMinimum() {
 			using (new StandIn("1.0.0.0")) Assert.True(await API.CheckVersion());
 			using (new StandIn("999.0.0.0")) Assert.False(await API.CheckVersion());
+			System.Environment.SetEnvironmentVariable("MEETINGROOM_SERVER", "http://127.0.0.1:" + StandIn.FreePort());
+			Assert.False(await API.CheckVersion());
 		}
 
 		[Fact]
