@@ -1,9 +1,12 @@
 /*
  * Runs the action as a thread-pool task and is busy until that task completes, so CanExecute is
- * false meanwhile. Started fires first, and Ended fires on the captured synchronization context.
+ * false meanwhile. Started fires first, and Ended fires on the captured synchronization context,
+ * with the action's exception if it threw. Without a guard of its own it takes one that always
+ * passes, so that CanExecuteChanged handlers are registered and see the busy state change.
  */
 using System;
 using System.ComponentModel;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace MeetingRoomClientModel.ViewModels.Commands {
@@ -18,7 +21,7 @@ namespace MeetingRoomClientModel.ViewModels.Commands {
 		}
 
 		public RelayAsyncCommand(Action execute, Func<bool> canExecute) : base(execute, canExecute) { }
-		public RelayAsyncCommand(Action execute) : base(execute) { }
+		public RelayAsyncCommand(Action execute) : base(execute, () => true) { }
 
 		public override bool CanExecute(object parameter) {
 			return base.CanExecute(parameter) && !isExecuting;
@@ -30,13 +33,13 @@ namespace MeetingRoomClientModel.ViewModels.Commands {
 
 				if (Started != null) Started(this, EventArgs.Empty);
 
-				// FromCurrentSynchronizationContext throws if the calling thread has no context.
-				// The catch then clears the busy flag and raises Ended.
+				// A thread with no synchronization context, such as a timer's, gets Ended on the
+				// default scheduler.
 				Task.Factory.StartNew(() => {
 					execute();
 				}).ContinueWith(
-					t => OnRunWorkerCompleted(EventArgs.Empty),
-					TaskScheduler.FromCurrentSynchronizationContext());
+					t => OnRunWorkerCompleted(t.IsFaulted ? new RunWorkerCompletedEventArgs(null, t.Exception.InnerException, false) : EventArgs.Empty),
+					SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default);
 			} catch (Exception e) {
 				OnRunWorkerCompleted(new RunWorkerCompletedEventArgs(null, e, true));
 			}
