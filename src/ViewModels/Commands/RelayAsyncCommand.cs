@@ -1,8 +1,7 @@
 /*
  * Runs the action as a thread-pool task and is busy until that task completes, so CanExecute is
  * false meanwhile. Started fires first, and Ended fires on the captured synchronization context,
- * with the action's exception if it threw. Without a guard of its own it takes one that always
- * passes, so that CanExecuteChanged handlers are registered and see the busy state change.
+ * with the action's exception if it threw.
  */
 using System;
 using System.ComponentModel;
@@ -21,7 +20,7 @@ namespace MeetingRoomClientModel.ViewModels.Commands {
 		}
 
 		public RelayAsyncCommand(Action execute, Func<bool> canExecute) : base(execute, canExecute) { }
-		public RelayAsyncCommand(Action execute) : base(execute, () => true) { }
+		public RelayAsyncCommand(Action execute) : base(execute) { }
 
 		public override bool CanExecute(object parameter) {
 			return base.CanExecute(parameter) && !isExecuting;

@@ -15,17 +15,15 @@ namespace MeetingRoomClientModel.ViewModels.Commands {
 		#endregion
 
 		/// <summary>
-		/// Without a guard the answer never changes, so no handlers are registered. With a guard,
-		/// WPF's CommandManager re-queries it on its own UI events.
+		/// WPF's CommandManager re-queries CanExecute on its own UI events. Handlers are registered
+		/// even without a guard, because a subclass such as RelayAsyncCommand may change the answer.
 		/// </summary>
 		public event EventHandler CanExecuteChanged {
 			add {
-				if (canExecute != null)
-					CommandManager.RequerySuggested += value;
+				CommandManager.RequerySuggested += value;
 			}
 			remove {
-				if (canExecute != null)
-					CommandManager.RequerySuggested -= value;
+				CommandManager.RequerySuggested -= value;
 			}
 		}
 
