@@ -9,7 +9,7 @@ namespace MeetingRoomClient.Tests {
 		public async Task CheckVersionComparesWithTheServersMinimum() {
 			using (new StandIn("1.0.0.0")) Assert.True(await API.CheckVersion());
 			using (new StandIn("999.0.0.0")) Assert.False(await API.CheckVersion());
-			System.Environment.SetEnvironmentVariable("MEETINGROOM_SERVER", "http://127.0.0.1:" + StandIn.FreePort());
+			StandIn.PointAtNoServer();
 			Assert.False(await API.CheckVersion());
 		}
 
@@ -41,7 +41,7 @@ namespace MeetingRoomClient.Tests {
 		[Fact]
 		public async Task HeartBeatKeepsTheShownCountWhenNoServerAnswers() {
 			VMs.ControlWindowVM = new VM_ControlWindow { NumViewers = 3 };
-			System.Environment.SetEnvironmentVariable("MEETINGROOM_SERVER", "http://127.0.0.1:" + StandIn.FreePort());
+			StandIn.PointAtNoServer();
 			Assert.Equal(3, await API.HeartBeat(1));
 		}
 	}

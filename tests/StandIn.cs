@@ -31,7 +31,14 @@ namespace MeetingRoomClient.Tests {
 			Environment.SetEnvironmentVariable("MEETINGROOM_SERVER", Url);
 		}
 
-		public static int FreePort() {
+		/// <summary>
+		/// Points MEETINGROOM_SERVER at a loopback port where nothing listens.
+		/// </summary>
+		public static void PointAtNoServer() {
+			Environment.SetEnvironmentVariable("MEETINGROOM_SERVER", "http://127.0.0.1:" + FreePort());
+		}
+
+		private static int FreePort() {
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
