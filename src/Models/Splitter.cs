@@ -27,13 +27,13 @@ namespace MeetingRoomClientModel.Models
             HEIGHT = height;
             // Integer division drops any remainder. A 1366-pixel width gives 136-pixel tiles, so
             // the rightmost 6 pixel columns are never captured.
-            pxx = WIDTH / 10;
-            pxy = HEIGHT / 10;
-            chunks = new ImageChunk[10][];
-            for(int i = 0; i < 10; ++i)
+            pxx = WIDTH / Constants.CHUNKS_PER_SIDE;
+            pxy = HEIGHT / Constants.CHUNKS_PER_SIDE;
+            chunks = new ImageChunk[Constants.CHUNKS_PER_SIDE][];
+            for(int i = 0; i < Constants.CHUNKS_PER_SIDE; ++i)
             {
-                chunks[i] = new ImageChunk[10];
-                for(int j = 0; j < 10; ++j)
+                chunks[i] = new ImageChunk[Constants.CHUNKS_PER_SIDE];
+                for(int j = 0; j < Constants.CHUNKS_PER_SIDE; ++j)
                 {
                     chunks[i][j] = new ImageChunk();
                 }
@@ -49,9 +49,9 @@ namespace MeetingRoomClientModel.Models
 
 
 
-            for (int i = 0; i < 10; ++i)
+            for (int i = 0; i < Constants.CHUNKS_PER_SIDE; ++i)
             {
-                for (int j = 0; j < 10; ++j)
+                for (int j = 0; j < Constants.CHUNKS_PER_SIDE; ++j)
                 {
                     // Here j is the grid column and i the row, and tiles are stored as
                     // chunks[column][row].
