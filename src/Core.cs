@@ -208,7 +208,7 @@ namespace MeetingRoomClientModel {
 				var sw = new Stopwatch();
 				sw.Start();
 				var chunkNum = 0;
-				var repNum = (uint)0;
+				uint repNum = 0;
 				while (!bgStreamer.CancellationPending) {
 					Bitmap bmp = GetPic();
 					if (bmp != null) {
@@ -279,7 +279,7 @@ namespace MeetingRoomClientModel {
 			var rWidth = Screen.PrimaryScreen.Bounds.Width;
 			var rHeight = Screen.PrimaryScreen.Bounds.Height;
 			// The screen's AR.
-			var arScreen = ((double)rWidth / rHeight);
+			var arScreen = (double)rWidth / rHeight;
 
 			// This method really isn't very 'smart.' In fact, it's quite stupid.
 			//  All it does is take in a user's screen resolution, calculates the
@@ -383,16 +383,14 @@ namespace MeetingRoomClientModel {
 			codec = GetEncoder(ImageFormat.Jpeg);
 			encoderParameters = new EncoderParameters(1);
 
-			var eps = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, QUALITY);
-			encoderParameters.Param[0] = eps;
+			encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, QUALITY);
 		}
 
 		/// <summary>
 		/// Returns the first codec whose format GUID matches, or null if none does.
 		/// </summary>
 		private static ImageCodecInfo GetEncoder(ImageFormat format) {
-			ImageCodecInfo[] codecs = ImageCodecInfo.GetImageDecoders();
-			foreach (ImageCodecInfo codec in codecs) {
+			foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageDecoders()) {
 				if (codec.FormatID == format.Guid) {
 					return codec;
 				}

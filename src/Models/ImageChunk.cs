@@ -82,7 +82,7 @@ namespace MeetingRoomClientModel.Models
             {
                 // NeedsRefresh is tested before ChunkBytes is read below, because that read clears
                 // the flag.
-                if ((NeedsRefresh || _ChunkHash == null || _ChunkHash.Length == 0))
+                if (NeedsRefresh || _ChunkHash == null || _ChunkHash.Length == 0)
                 {
                     if (ChunkBytes == null)
                     {
