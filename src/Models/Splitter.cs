@@ -55,9 +55,9 @@ namespace MeetingRoomClientModel.Models
                 {
                     // Here j is the grid column and i the row, and tiles are stored as
                     // chunks[column][row].
-                    var k = src.Clone(new Rectangle(j * pxx, i * pxy, pxx, pxy), src.PixelFormat);
+                    var cellImage = src.Clone(new Rectangle(j * pxx, i * pxy, pxx, pxy), src.PixelFormat);
 
-                    if (chunks[j][i].TryUpdateImage(k, forceUpdate))
+                    if (chunks[j][i].TryUpdateImage(cellImage, forceUpdate))
                     {
                         // The bytes are copied so that the returned chunk keeps its own array,
                         // separate from the tile's cache.
@@ -67,7 +67,7 @@ namespace MeetingRoomClientModel.Models
                     }
                     // A tile that keeps its image does not take the copy, so it is released here.
                     else
-                        k.Dispose();
+                        cellImage.Dispose();
                 }
             }
             return changes.ToArray();

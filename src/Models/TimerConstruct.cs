@@ -29,14 +29,14 @@ namespace MeetingRoomClientModel.Models
             // The first tick after a reset reports 1. Elapsed fires on thread-pool threads, so
             // Ticked handlers run off the caller's thread.
             numTicks++;
-            TickHandlerEventArgs tx = new TickHandlerEventArgs();
-            tx.currentTicks = this.numTicks;
+            TickHandlerEventArgs args = new TickHandlerEventArgs();
+            args.currentTicks = this.numTicks;
             // Copying the delegate to a local avoids calling null if the last handler unsubscribes
             // between the check and the call.
             TickHandler handler = Ticked;
             if (handler != null)
             {
-                handler(this, tx);
+                handler(this, args);
             }
         }
 
